@@ -1,0 +1,67 @@
+using System;
+using UnityEngine;
+
+// the scene and the text manager are static
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MelviFen.Unity.Tests
+{
+    /// <summary>
+    /// Builds scenes under the Unity stand-in as a scene load does: a root object is made inactive, its
+    /// hierarchy and fields are set, and Wake activates it, which sends Awake to everything in it.
+    /// </summary>
+    public abstract class SceneTest : IDisposable
+    {
+        protected SceneTest()
+        {
+            Engine.Clear();
+            UTextManager.Reset();
+        }
+
+        public void Dispose()
+        {
+            Engine.Clear();
+            UTextManager.Reset();
+        }
+
+        protected static GameObject Node(string name, GameObject parent)
+        {
+            GameObject go = new GameObject(name);
+            if (parent == null)
+                go.SetActive(false);
+            else
+                go.transform.parent = parent.transform;
+            return go;
+        }
+
+        protected static T Wake<T>(T comp) where T : Component
+        {
+            comp.gameObject.SetActive(true);
+            return comp;
+        }
+
+        /// <summary>A clip with a layer and an element (UMovieClipElement) for each "layer/element" path.</summary>
+        protected static UMovieClip Clip(string name, GameObject parent, float fLength, string[] states, params string[] elementPaths)
+        {
+            GameObject go = Node(name, parent);
+            foreach (string path in elementPaths)
+            {
+                string[] parts = path.Split('/');
+                Transform layer = go.transform.Find(parts[0]);
+                if (layer == null)
+                    layer = Node(parts[0], go).AddComponent<UMovieClipLayer>().transform;
+                Node(parts[1], layer.gameObject).AddComponent<UMovieClipElement>();
+            }
+            if (fLength > 0)
+                go.AddComponent<Animation>().clip = new AnimationClip { name = name, length = fLength };
+            UMovieClip mc = go.AddComponent<UMovieClip>();
+            mc.states = states;
+            return mc;
+        }
+
+        protected static GameObject Elem(UMovieClip mc, string path)
+        {
+            return mc.transform.Find(path).gameObject;
+        }
+    }
+}
