@@ -669,15 +669,12 @@ namespace MelviFen.Unity {
         for ( int i = 0; i < nStates; ++i )
         {
           StateElementPath sep = new StateElementPath();
-          // An entry without ':' leaves the name and elementPaths null. A later loop over
-          // elementPaths for that state would then throw. "name:" gives an empty list of paths.
+          // An entry without ':', like "name:", is a state of that name with an empty list of paths.
           string[] lightSetup = states[i].Split( new char[] { ':' } );
-          if ( lightSetup.Length > 1 ) {
-            string name = lightSetup[0];
-            string elements = lightSetup[1];
-            sep.name = name;
-            sep.elementPaths = string.IsNullOrEmpty( elements ) ? new string[0] : elements.Split( new char[] { ';' } );
-          }
+          string name = lightSetup[0];
+          string elements = ( lightSetup.Length > 1 ) ? lightSetup[1] : null;
+          sep.name = name;
+          sep.elementPaths = string.IsNullOrEmpty( elements ) ? new string[0] : elements.Split( new char[] { ';' } );
           m_stateElementPaths[i] = sep;
         }
         if ( m_model != null ) {
