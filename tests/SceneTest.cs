@@ -59,6 +59,33 @@ namespace MelviFen.Unity.Tests
             return mc;
         }
 
+        protected static Camera MainCamera()
+        {
+            GameObject go = new GameObject("Camera");
+            go.tag = "MainCamera";
+            return go.AddComponent<Camera>();
+        }
+
+        protected static UMovieClipSprite Sprite(GameObject parent)
+        {
+            GameObject go = Node("Sprite", parent);
+            go.AddComponent<MeshRenderer>().material = new Material((Shader)null);
+            return go.AddComponent<UMovieClipSprite>();
+        }
+
+        /// <summary>A text in font "Title" size 10, box 100 x 20; its Awake waits for Wake.</summary>
+        protected static UMovieClipText Text(GameObject parent)
+        {
+            GameObject go = Node("Text", parent);
+            TextMesh tm = go.AddComponent<TextMesh>();
+            tm.font = new Font("Title-en-10");
+            go.AddComponent<MeshRenderer>().material = tm.font.material;
+            UMovieClipText text = go.AddComponent<UMovieClipText>();
+            text.baseFontName = "Title";
+            text.boxSize = new Vector3(100, 20, 0);
+            return text;
+        }
+
         protected static GameObject Elem(UMovieClip mc, string path)
         {
             return mc.transform.Find(path).gameObject;
