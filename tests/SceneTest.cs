@@ -86,6 +86,12 @@ namespace MelviFen.Unity.Tests
             return text;
         }
 
+        protected static void Frames(int count, float deltaTime)
+        {
+            for (int i = 0; i < count; i++)
+                Engine.RunFrame(deltaTime);
+        }
+
         protected static GameObject Elem(UMovieClip mc, string path)
         {
             return mc.transform.Find(path).gameObject;

@@ -558,8 +558,10 @@ namespace MelviFen.Unity
 							return strText;
 						}
 						
-						// add subline
-						AddLine(ref strText, strLine, out bAbort);
+						// add subline; a word too long for an empty line adds no empty line before its cut
+						if (strLine.Length > 0) {
+							AddLine(ref strText, strLine, out bAbort);
+						}
 						if (bAbort) {
 							return strText;
 						}
