@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 // the scene and the text manager are static
@@ -10,15 +9,10 @@ namespace MelviFen.Unity.Tests
     /// Builds scenes under the Unity stand-in as a scene load does: a root object is made inactive, its
     /// hierarchy and fields are set, and Wake activates it, which sends Awake to everything in it.
     /// </summary>
-    public abstract class SceneTest : IDisposable
+    public abstract class SceneTest
     {
+        // each test starts from an empty scene and a fresh text manager
         protected SceneTest()
-        {
-            Engine.Clear();
-            UTextManager.Reset();
-        }
-
-        public void Dispose()
         {
             Engine.Clear();
             UTextManager.Reset();
