@@ -4,13 +4,13 @@ namespace MelviFen.Unity.Tests
 {
     public class UMovieClipTextTests : SceneTest
     {
-        private static string Shown(string text, float fBoxWidth, float fBoxHeight, bool bAutofit = false)
+        private static TextMesh Shown(string text, float fBoxWidth, float fBoxHeight, bool bAutofit = false)
         {
             UMovieClipText mcText = Text(null);
             mcText.text = text;
             mcText.boxSize = new Vector3(fBoxWidth, fBoxHeight, 0);
             mcText.autofit = bAutofit;
-            return Wake(mcText).GetComponent<TextMesh>().text;
+            return Wake(mcText).GetComponent<TextMesh>();
         }
 
         [Fact]
@@ -36,24 +36,20 @@ namespace MelviFen.Unity.Tests
         public void AWordLongerThanTheBoxIsCutAcrossLines()
         {
             // 4 characters a line at size 10, 3 lines
-            Assert.Equal("abcd\nefgh\nij", Shown("abcdefghij", 20, 30));
-            Assert.Equal("Hi\nabcd\nefgh", Shown("Hi\nabcdefgh", 20, 30));
+            Assert.Equal("abcd\nefgh\nij", Shown("abcdefghij", 20, 30).text);
+            Assert.Equal("Hi\nabcd\nefgh", Shown("Hi\nabcdefgh", 20, 30).text);
         }
 
         [Fact]
         public void TheBoxHeightLimitsTheLines()
         {
-            Assert.Equal("aa\nbb", Shown("aa bb cc", 10, 20));
+            Assert.Equal("aa\nbb", Shown("aa bb cc", 10, 20).text);
         }
 
         [Fact]
         public void AutofitEndsOnTheLargestFontSizeThatFits()
         {
-            UMovieClipText mcText = Text(null);
-            mcText.text = "Hello world";
-            mcText.boxSize = new Vector3(40, 10, 0);
-            mcText.autofit = true;
-            TextMesh tm = Wake(mcText).GetComponent<TextMesh>();
+            TextMesh tm = Shown("Hello world", 40, 10, true);
 
             // one line: 11 characters fit 40 at size 7 (38.5), not at size 8 (44)
             Assert.Equal(7, tm.fontSize);
