@@ -180,12 +180,12 @@ namespace MelviFen.Unity.Tests
             UMovieClipElement b = Elem(mc, "Layer/B").GetComponent<UMovieClipElement>();
 
             mc.SetStateWithFade("second", 0.3f);
-            Engine.RunFrame(0.1f);
+            Frames(2, 0.1f);
             Assert.True(a.Visible);
             Assert.InRange(a.Alpha, 0.1f, 0.9f);
             Assert.InRange(b.Alpha, 0.1f, 0.9f);
 
-            Frames(3, 0.1f);
+            Frames(2, 0.1f);
             Assert.False(a.Visible);
             Assert.True(b.Visible);
             Assert.Equal(1, b.Alpha);
@@ -198,10 +198,10 @@ namespace MelviFen.Unity.Tests
             UMovieClipElement a = Elem(mc, "Layer/A").GetComponent<UMovieClipElement>();
 
             a.FadeOutTime = 0.4f;
-            Engine.RunFrame(0.1f);
-            Assert.Equal(0.75f, a.Alpha);
+            Frames(2, 0.1f);
+            Assert.Equal(0.5f, a.Alpha, 0.001f);
 
-            Frames(4, 0.1f);
+            Frames(3, 0.1f);
             Assert.False(a.Visible);
             Assert.Equal(1, a.Alpha);
         }

@@ -117,10 +117,10 @@ namespace MelviFen.Unity
             {
                 m_fFadeTimeElapsed += Time.deltaTime;
                 if (m_bFadeOut)
-                    m_Alpha = Mathf.Clamp(m_Alpha - (m_fFadeTimeElapsed/m_fFadeTime), 0.0f, 1.0f);
+                    m_Alpha = Mathf.Clamp(m_Alpha - (Time.deltaTime/m_fFadeTime), 0.0f, 1.0f);
 
                 else if (m_bFadeIn)
-                    m_Alpha = Mathf.Clamp(m_Alpha + (m_fFadeTimeElapsed/m_fFadeTime), 0.0f, 1.0f);
+                    m_Alpha = Mathf.Clamp(m_Alpha + (Time.deltaTime/m_fFadeTime), 0.0f, 1.0f);
 
                 // When the fade ends alpha goes back to 1 so the next time the object is shown it
                 // is opaque; a finished fade-out leaves it hidden.
