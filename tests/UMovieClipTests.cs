@@ -28,6 +28,16 @@ namespace MelviFen.Unity.Tests
             root.Play();
             Assert.True(root.animation.isPlaying);
             Assert.False(inner.animation.isPlaying);
+
+            // an Animation with no clip assigned has nothing to play
+            GameObject go = Node("Bare", null);
+            go.AddComponent<Animation>();
+            UMovieClip bare = Wake(go.AddComponent<UMovieClip>());
+            bare.Play();
+            bare.Rewind();
+            bare.Stop();
+            Engine.RunFrame(0.1f);
+            Assert.False(bare.animation.isPlaying);
         }
 
         [Fact]

@@ -255,7 +255,7 @@ namespace MelviFen.Unity {
       }
       else
       {
-        if ( animation != null )
+        if ( m_bAnimated )
   			{
   				m_bStopRequest = false;
   				m_animationState.speed = NORMAL_SPEED;
@@ -279,7 +279,7 @@ namespace MelviFen.Unity {
       }
       else
       {
-        if ( animation != null )
+        if ( m_bAnimated )
   			{
   				// The stop request is handled in LateUpdate, after this frame's Update. Rewind and
   				// speed 0 freeze the clip at the start until then.
@@ -305,7 +305,7 @@ namespace MelviFen.Unity {
       }
       else
       {
-        if ( animation != null )
+        if ( m_bAnimated )
   			{ 				
   				animation.Rewind();
   				// A rewind during a pending stop must not restart playback, so the speed is left
