@@ -214,6 +214,12 @@ namespace MelviFen.Unity.Tests
             Frames(3, 0.1f);
             Assert.False(a.Visible);
             Assert.Equal(1, a.Alpha);
+
+            // a fade-in shows the hidden part at once, from transparent
+            a.FadeInTime = 0.4f;
+            Frames(2, 0.1f);
+            Assert.True(a.Visible);
+            Assert.Equal(0.5f, a.Alpha, 0.001f);
         }
 
         [Fact]

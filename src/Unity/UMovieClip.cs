@@ -895,8 +895,7 @@ namespace MelviFen.Unity {
 				if ( elemTransform != null )
 				{
           GameObject go = elemTransform.gameObject;
-          // The element is made visible before FadeIn, because a fade on a hidden object would not
-          // show.
+          // The element is made visible here; with a fade, FadeIn then brings it in from transparent.
           SetVisibility( go, true );
           
           if ( fFadeTime > 0 )

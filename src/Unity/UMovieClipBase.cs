@@ -65,12 +65,14 @@ namespace MelviFen.Unity
         public float	FadeInTime
         {
             get	{ return m_fFadeTime; }
-            // A fade-in always starts from fully transparent, whatever the alpha was before.
+            // A fade-in always starts from fully transparent, whatever the alpha was before. A hidden
+            // object is shown at once, as Update, which runs the fade, only reaches active objects.
             set	{ m_Alpha = 0.0f;
                 m_fFadeTimeElapsed = 0.0f;
                 m_fFadeTime = value;
                 m_bFadeIn = true;
-                m_bFadeOut = false;}
+                m_bFadeOut = false;
+                SetVisibility(true);}
         }
 
         protected void Awake()
