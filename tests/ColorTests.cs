@@ -105,6 +105,20 @@ namespace MelviFen.Unity.Tests
             mc.SetOutlineText(false);
 
             Assert.Same(text.GetComponent<TextMesh>().font.material, text.renderer.material);
+
+            // an outline shader left out of the build: a new text keeps its font material
+            UMovieClipText other = Wake(Text(null));
+            string strShader = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "MovieClip", "OutlineText.shader");
+            System.IO.File.Move(strShader, strShader + ".off");
+            try
+            {
+                other.SetOutlineText(true);
+            }
+            finally
+            {
+                System.IO.File.Move(strShader + ".off", strShader);
+            }
+            Assert.Same(other.GetComponent<TextMesh>().font.material, other.renderer.material);
         }
     }
 }

@@ -445,6 +445,9 @@ namespace MelviFen.Unity
 					this.m_matOutline.shader = sh;
 				}
 			}
+			if( this.m_matOutline == null ) {
+				return ; // no outline shader in the build: the font material stays
+			}
 			
 			// Outline width grows with font size and is capped at 1 from size 20 up. Example: size
 			// 10 gives 0.5, times fRatio.
