@@ -497,8 +497,8 @@ namespace MelviFen.Unity
 			int nLastFit = nMinSize;
 			
 			strText = "";
-			// The loop ends when the midpoint equals the lower bound. If no size fits, the result
-			// is MIN_FONTSIZE with an empty string.
+			// The loop ends when the midpoint equals the lower bound, which it never measures; that
+			// is done after it. If no size fits, the result is MIN_FONTSIZE with an empty string.
 			while (nMinSize != nSize) {
 				st2.fontSize = nSize;
 				string strText2 = GetWordWrapText(strTextSource, st2, false, out bAbort);
@@ -511,6 +511,11 @@ namespace MelviFen.Unity
 					strText = strText2;
 				}
 				nSize = nMinSize + ((nMaxSize - nMinSize) >> 1);
+			}
+			if (nLastFit == MIN_FONTSIZE) {
+				st2.fontSize = MIN_FONTSIZE;
+				string strText2 = GetWordWrapText(strTextSource, st2, false, out bAbort);
+				strText = bAbort ? "" : strText2;
 			}
 			nAutoFontSize = nLastFit;
 			return strText;
