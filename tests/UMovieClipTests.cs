@@ -199,6 +199,14 @@ namespace MelviFen.Unity.Tests
             Assert.False(a.Visible);
             Assert.True(b.Visible);
             Assert.Equal(1, b.Alpha);
+
+            // a plain change back while a fade runs ends the fade-out of what it shows
+            mc.SetStateWithFade("first", 0.3f);
+            Engine.RunFrame(0.1f);
+            mc.SetState("second");
+            Frames(3, 0.1f);
+            Assert.True(b.Visible);
+            Assert.Equal(1, b.Alpha);
         }
 
         [Fact]

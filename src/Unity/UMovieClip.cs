@@ -902,6 +902,11 @@ namespace MelviFen.Unity {
           {
             FadeIn( go, fFadeTime );
           }
+          else
+          {
+            // a fade-out still running from an earlier change would hide it
+            StopFade( go );
+          }
         }
       }
 

@@ -156,6 +156,20 @@ namespace MelviFen.Unity
             mcChild.FadeInTime = time;
         }
 
+        // Ends a fade still running on go, so that its end no longer shows or hides it; alpha goes
+        // back to 1 as when a fade ends.
+        protected static void	StopFade(GameObject go)
+        {
+            if (go == null) return;
+            var mcChild = go.GetComponent<UMovieClipBase>();
+            if (mcChild == null || mcChild.m_fFadeTime == 0.0f) return;
+            mcChild.m_fFadeTime = 0.0f;
+            mcChild.m_fFadeTimeElapsed = 0.0f;
+            mcChild.m_Alpha = 1.0f;
+            mcChild.m_bFadeIn = false;
+            mcChild.m_bFadeOut = false;
+        }
+
         protected static void	SetVisibility(GameObject go, bool bVisible)
         {
             go.SetActive(bVisible);
