@@ -34,7 +34,7 @@ namespace MelviFen.Unity {
     [Obsolete("use SetState() instead")]
     public string state;// to set current state in the inspector
     
-    private float ANIMATION_PRECISION;
+    private float m_fAnimationPrecision;
     
     private class StateElementPath
     {
@@ -485,8 +485,8 @@ namespace MelviFen.Unity {
     {
       // The direction of play decides which side of the target counts as arrival. A speed of 0
       // never reaches it.
-      if((m_animationState.speed > 0 && m_fCurrentNormalizedTime + ANIMATION_PRECISION >= m_fNormalizedTimeTarget) ||
-         (m_animationState.speed < 0 && m_fCurrentNormalizedTime - ANIMATION_PRECISION <= m_fNormalizedTimeTarget))
+      if((m_animationState.speed > 0 && m_fCurrentNormalizedTime + m_fAnimationPrecision >= m_fNormalizedTimeTarget) ||
+         (m_animationState.speed < 0 && m_fCurrentNormalizedTime - m_fAnimationPrecision <= m_fNormalizedTimeTarget))
       {
         return true;
       }
@@ -653,7 +653,7 @@ namespace MelviFen.Unity {
         // 1/(2*14) = 0.0357, so a target counts as reached when the time is within about 0.036 of
         // it. A zero-length clip divides by zero and gives infinity, so any target counts as
         // reached.
-        ANIMATION_PRECISION = 1.0f / (animation.clip.length * ANIMATION_THRESHOLD);
+        m_fAnimationPrecision = 1.0f / (animation.clip.length * ANIMATION_THRESHOLD);
       }
 		}
     
@@ -669,10 +669,10 @@ namespace MelviFen.Unity {
         for ( int i = 0; i < nStates; ++i )
         {
           StateElementPath sep = new StateElementPath();
-          // An entry without ':', like "name:", is a state of that name with an empty list of paths.
-          string[] lightSetup = states[i].Split( new char[] { ':' } );
-          string name = lightSetup[0];
-          string elements = ( lightSetup.Length > 1 ) ? lightSetup[1] : null;
+          // An entry without ':', or one ending in ':', is a state of that name with an empty list of paths.
+          string[] stateSetup = states[i].Split( new char[] { ':' } );
+          string name = stateSetup[0];
+          string elements = ( stateSetup.Length > 1 ) ? stateSetup[1] : null;
           sep.name = name;
           sep.elementPaths = string.IsNullOrEmpty( elements ) ? new string[0] : elements.Split( new char[] { ';' } );
           m_stateElementPaths[i] = sep;
