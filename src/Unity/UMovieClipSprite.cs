@@ -58,8 +58,8 @@ namespace MelviFen.Unity
 			if (this.renderer == null) {
 				return;
 			}
-			Material sharedMaterial = this.renderer.material;
-			if (sharedMaterial == null) {
+			Material mcMaterial = this.renderer.material;
+			if (mcMaterial == null) {
 				return;
 			}
 
@@ -68,7 +68,7 @@ namespace MelviFen.Unity
 			// fAlpha scales only the alpha channel; e.g. color alpha 0.5 with fAlpha 0.5 gives
 			// 0.25 in _Color.
 			multiplyColor.a *= fAlpha;
-			sharedMaterial.SetColor("_Color", multiplyColor);
+			mcMaterial.SetColor("_Color", multiplyColor);
 			
 			// set the shader to be used for color offsets
 			if (vColorOffset == Vector4.zero) {
@@ -79,7 +79,7 @@ namespace MelviFen.Unity
 				SetMovieClipShader(UMovieClipShader.AdvancedColor);
 
 				// then assign the color offsets
-				sharedMaterial.SetVector("_ColorOffset", vColorOffset);
+				mcMaterial.SetVector("_ColorOffset", vColorOffset);
 			}
 		}	
 	}
