@@ -38,7 +38,7 @@ namespace MelviFen.Tools.Unity
 				// read pointer to data packs
 				int[] anPackIndex = new int[nNbPack];
 				for(int p = 0; p < nNbPack; p++) {
-					anPackIndex[p] = (int)br.ReadInt32();
+					anPackIndex[p] = br.ReadInt32();
 				}
 
 				// go on pack
@@ -53,8 +53,8 @@ namespace MelviFen.Tools.Unity
 					}
 					br.Read(data, 0, nLen);
 					
-					string strName = System.Text.UTF8Encoding.UTF8.GetString(data, 0, nLen);
-					this.Add (strName);
+					string strText = System.Text.UTF8Encoding.UTF8.GetString(data, 0, nLen);
+					this.Add (strText);
 				}
 				br.Close();
 				

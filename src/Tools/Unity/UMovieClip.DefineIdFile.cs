@@ -32,11 +32,11 @@ namespace MelviFen.Tools.Unity
 				// an entry; the value must be unsigned digits.
 				Regex entryRegex = new Regex(@"#define\s+(\w+)\s+(\d+)");
 
-				MemoryStream bbStream = new MemoryStream(textAsset.bytes);
-				StreamReader bbReader = new StreamReader(bbStream);
+				MemoryStream textStream = new MemoryStream(textAsset.bytes);
+				StreamReader textReader = new StreamReader(textStream);
 
 				string strLine;
-				while ((strLine = bbReader.ReadLine()) != null)
+				while ((strLine = textReader.ReadLine()) != null)
 				{
 					// match the line against '#define name value'
 					Match match = entryRegex.Match(strLine);
@@ -64,7 +64,7 @@ namespace MelviFen.Tools.Unity
 
 				// Reached only when no exception escapes; on failure the reader is left to the
 				// collector.
-				bbReader.Close();
+				textReader.Close();
 			}
 			catch (Exception exc)
 			{
