@@ -180,7 +180,7 @@ namespace MelviFen.Unity {
           // Unity's normalizedTime keeps growing past 1 while looping. The modulo keeps the cached
           // value in [0,1), so comparisons against a target stay valid. For example, 2.25 becomes
           // 0.25.
-          m_fCurrentNormalizedTime = m_animationState.normalizedTime % 1;
+          m_fCurrentNormalizedTime = m_animationState.normalizedTime % TOTAL_ANIMATION_TIME;
         }
 
         CheckAnimationStatus();
@@ -390,13 +390,13 @@ namespace MelviFen.Unity {
         {
           // A target of exactly 1.0 is kept as is, because 1 % 1 is 0 and would send the clip back
           // to the start.
-          if(time == 1.0f)
+          if(time == TOTAL_ANIMATION_TIME)
           {
             m_fNormalizedTimeTarget = time;
           }
           else
           {
-            m_fNormalizedTimeTarget = time % 1;
+            m_fNormalizedTimeTarget = time % TOTAL_ANIMATION_TIME;
           }
 				
           // The direction is chosen by comparing with the raw time, not the wrapped target. A time
@@ -438,7 +438,7 @@ namespace MelviFen.Unity {
 			
         // A time of 1.0 is clamped to 0.999, presumably so the last frame stays shown rather than
         // the clip wrapping back to 0.
-        if(time == 1.0f)
+        if(time == TOTAL_ANIMATION_TIME)
         {
           m_animationState.normalizedTime = MAX_ANIMATION;
         }

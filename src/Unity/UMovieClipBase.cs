@@ -9,9 +9,9 @@ namespace MelviFen.Unity
         protected const string	SHADER_DEFAULT = "MovieClip/MCDefault";
         protected const string	SHADER_ADVCOLOR = "MovieClip/MCAdvancedColor";
 
-        public float	m_Alpha = 1.0f;
-        protected float	m_fLastAlpha = 1.0f;
-        protected float m_fLastComputedAlpha = 1.0f;
+        public float	m_Alpha = DEFAULT_ALPHA;
+        protected float	m_fLastAlpha = DEFAULT_ALPHA;
+        protected float m_fLastComputedAlpha = DEFAULT_ALPHA;
 
         protected int	m_nRenderChanged = -1;
         protected float m_fFadeTimeElapsed;
@@ -133,7 +133,7 @@ namespace MelviFen.Unity
 
                     m_fFadeTime = 0.0f;
                     m_fFadeTimeElapsed = 0.0f;
-                    m_Alpha = 1.0f;
+                    m_Alpha = DEFAULT_ALPHA;
                     m_bFadeIn = false;
                     m_bFadeOut = false;
                 }
@@ -165,7 +165,7 @@ namespace MelviFen.Unity
             if (mcChild == null || mcChild.m_fFadeTime == 0.0f) return;
             mcChild.m_fFadeTime = 0.0f;
             mcChild.m_fFadeTimeElapsed = 0.0f;
-            mcChild.m_Alpha = 1.0f;
+            mcChild.m_Alpha = DEFAULT_ALPHA;
             mcChild.m_bFadeIn = false;
             mcChild.m_bFadeOut = false;
         }

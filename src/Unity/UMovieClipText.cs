@@ -5,29 +5,29 @@ namespace MelviFen.Unity
 {
 	public class UMovieClipText : UMovieClipBase
 	{
-		public string textId = "";
-		public string text = "";
+		public string textId = DEFAULT_TEXTID;
+		public string text = DEFAULT_TEXT;
 		public Color color = DEFAULT_COLOR;
 		public Vector3 boxSize = Vector3.zero;
-		public bool autofit = false;
+		public bool autofit = DEFAULT_AUTOFIT;
 		public string baseFontName = "";
 		public int baseFontSize = 10;
-		public bool verticalCenter = false;
+		public bool verticalCenter = DEFAULT_VCENTER;
 		
 		private Vector3 m_vPos0 = Vector3.zero;
 		private Color m_cLastColor = DEFAULT_COLOR;
 		private Color m_cRatioColor = DEFAULT_COLOR;
 		private Color m_cComputedColor = DEFAULT_COLOR;
-		private float m_fAlpha = 1;
+		private float m_fAlpha = DEFAULT_ALPHA;
 		private Vector4 m_vColorOffset = Vector4.zero;
 		private bool m_bOutline = false;
-		private string m_strLastTextId = "";
-		private string m_strLastText = "";
+		private string m_strLastTextId = DEFAULT_TEXTID;
+		private string m_strLastText = DEFAULT_TEXT;
 		private Vector3 m_vLastBoxSize = Vector3.zero;
-		private bool m_bLastAutofit = false;
+		private bool m_bLastAutofit = DEFAULT_AUTOFIT;
 		private string m_strInternalText = "";
 		private Material m_matOutline = null;
-		private bool m_bLastVCenter = false;
+		private bool m_bLastVCenter = DEFAULT_VCENTER;
 		private TextAnchor m_nTextAnchor0 = TextAnchor.LowerLeft;
 		private bool m_bLanguageChanged = false;
 		private bool m_bForceText = false;
