@@ -113,7 +113,7 @@ namespace MelviFen.Unity
 
         protected void	ComputeFade()
         {
-            // A fade time of zero means no fade is running, which also keeps the division above
+            // A fade time of zero means no fade is running, which also keeps the divisions below
             // from being by zero.
             if (m_fFadeTime != 0.0f)
             {
